@@ -1,0 +1,6 @@
+namespace Obravel.UserRetention.DAL.Repository.IRepositories
+{
+    public interface IRepository
+    {
+    }
+}
