@@ -80,12 +80,12 @@ namespace Obravel.UserRetention.DAL.Repository.NpgsqlEF.Tests
                 context.Users.Add(new User(1));
                 context.SaveChanges();
             });
-            string error = CaptureError(() => ScopedRepository.Run(context =>
+            string error = CaptureError(() => Assert.Throws<InvalidOperationException>(() => ScopedRepository.Run(context =>
             {
                 context.Users.Add(new User(2));
                 context.SaveChanges();
                 throw new InvalidOperationException("action failed");
-            }));
+            })));
 
             Assert.Contains("action failed", error);
             using (var library = new UserRetentionRepositoryLibrary())

@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Data.Entity.Infrastructure;
+using System.Data.Entity.Validation;
 using System.Linq;
 using System.Threading.Tasks;
 
 using Obravel.UserRetention.DAL.Repository.IRepositories;
 using Obravel.UserRetention.DAL.Repository.Models;
+using Obravel.UserRetention.DAL.Repository.NpgsqlEF.Context;
 using Obravel.UserRetention.DAL.Repository.NpgsqlEF.Repositories;
 using Xunit;
 
@@ -15,6 +19,14 @@ namespace Obravel.UserRetention.DAL.Repository.NpgsqlEF.Tests
 
     public class RepositoryTests : DatabaseTest
     {
+        private class RejectingContext : NpgsqlEFContext
+        {
+            protected override DbEntityValidationResult ValidateEntity(DbEntityEntry entry, IDictionary<object, object> items)
+            {
+                return new DbEntityValidationResult(entry, new[] { new DbValidationError("Id", "rejected") });
+            }
+        }
+
         [Fact]
         public void LibraryFindsAndCachesRepositoriesByInterface()
         {
@@ -122,6 +134,11 @@ namespace Obravel.UserRetention.DAL.Repository.NpgsqlEF.Tests
             {
                 Assert.True(library.Get<IUserRepository>().Any(1));
                 Assert.Equal(2, library.Get<IRetentionRepository>().Find(1, 1).Count);
+            }
+            using (var context = new RejectingContext())
+            {
+                context.Users.Add(new User(2));
+                Assert.Throws<DbEntityValidationException>(() => BaseRepository.SaveChanges(context));
             }
         }
     }

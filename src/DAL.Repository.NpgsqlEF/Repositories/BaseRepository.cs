@@ -50,6 +50,7 @@ namespace Obravel.UserRetention.DAL.Repository.NpgsqlEF.Repositories
                 }
 
                 Log.e(e.Message);
+                throw;
             }
         }
 
@@ -78,6 +79,7 @@ namespace Obravel.UserRetention.DAL.Repository.NpgsqlEF.Repositories
                     Log.e(e);
 
                     transactionScope.Dispose();
+                    throw;
                 }
             }
         }
