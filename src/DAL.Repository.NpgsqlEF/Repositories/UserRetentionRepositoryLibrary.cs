@@ -45,27 +45,27 @@ namespace Obravel.UserRetention.DAL.Repository.NpgsqlEF.Repositories
 
         #region Other Methods
 
-        private void Add<TEntity>(IRepository baseDataType)
+        private void Add<TRepository>(IRepository repository)
         {
-            _cache.Add(typeof(TEntity), baseDataType);
+            _cache.Add(typeof(TRepository), repository);
         }
 
         public TRepository Get<TRepository>() where TRepository : IRepository
         {
-            IRepository baseDataType;
+            IRepository cachedRepository;
 
-            if (_cache.TryGetValue(typeof(TRepository), out baseDataType))
+            if (_cache.TryGetValue(typeof(TRepository), out cachedRepository))
             {
-                return (TRepository) baseDataType;
+                return (TRepository) cachedRepository;
             }
 
             BaseRepository repository = GetBaseRepository<TRepository>();
 
             Add<TRepository>(repository);
 
-            baseDataType = repository;
+            cachedRepository = repository;
 
-            return (TRepository) baseDataType;
+            return (TRepository) cachedRepository;
         }
 
         public void SaveChanges()
