@@ -18,20 +18,20 @@ namespace Obravel.UserRetention.DAL.Repository.NpgsqlEF.Repositories
         protected IDbContext Context { get; private set; }
         #region Public Methods
 
-        public virtual void Init(IDbContext entity)
+        public virtual void Init(IDbContext context)
         {
-            Context = entity;
+            Context = context;
         }
 
         #endregion
 
         #region Other Methods
 
-        public static void SaveChanges(NpgsqlEFContext entity)
+        public static void SaveChanges(NpgsqlEFContext context)
         {
             try
             {
-                entity.SaveChanges();
+                context.SaveChanges();
                 WriteInfoLog("Entity SaveChanges");
             }
             catch (DbEntityValidationException e)
@@ -64,13 +64,13 @@ namespace Obravel.UserRetention.DAL.Repository.NpgsqlEF.Repositories
             Log.e(s);
         }
 
-        protected static void CustomTransactionScope(Action<NpgsqlEFContext> action, NpgsqlEFContext entity)
+        protected static void CustomTransactionScope(Action<NpgsqlEFContext> action, NpgsqlEFContext context)
         {
             using (TransactionScope transactionScope = new TransactionScope())
             {
                 try
                 {
-                    action.Invoke(entity);
+                    action.Invoke(context);
 
                     transactionScope.Complete();
                 }
@@ -86,9 +86,9 @@ namespace Obravel.UserRetention.DAL.Repository.NpgsqlEF.Repositories
 
         protected static void NpgsqlEFContextWithTransactionScope(Action<NpgsqlEFContext> action)
         {
-            using (NpgsqlEFContext entity = new NpgsqlEFContext())
+            using (NpgsqlEFContext context = new NpgsqlEFContext())
             {
-                CustomTransactionScope(action, entity);
+                CustomTransactionScope(action, context);
             }
         }
 
@@ -105,9 +105,9 @@ namespace Obravel.UserRetention.DAL.Repository.NpgsqlEF.Repositories
 
         #region Public Methods
 
-        public override void Init(IDbContext entity)
+        public override void Init(IDbContext context)
         {
-            base.Init(entity);
+            base.Init(context);
 
             DbSet = Context.Set<T>();
         }
