@@ -66,7 +66,7 @@ namespace Obravel.UserRetention.DAL.Repository.NpgsqlEF.Context
         {
             if (dictionary != null && dictionary.Count > 0)
             {
-                return ExecuteSql(sql, dictionary.Select(x => (object)new NpgsqlParameter(x.Key, x.Value)).ToArray());
+                return ExecuteSql(sql, dictionary.Select(x => new NpgsqlParameter(x.Key, x.Value)).ToArray());
             }
             return ExecuteSql(sql);
         }
